@@ -317,7 +317,7 @@ namespace MelreNix.Soundfield
         /// </summary>
         [DllImport(PLUGIN_NAME, EntryPoint = "export_FillRaycastRequests")]
         internal static extern int FillRaycastRequests(
-            MLAudioRaycastRequest[] out_unity_raycast_requests, int size);
+            [Out] MLAudioRaycastRequest[] out_unity_raycast_requests, int size);
 
         [DllImport(PLUGIN_NAME, EntryPoint = "export_SetRaycastResults")]
         internal static extern int SetRaycastResults(
@@ -451,11 +451,12 @@ namespace MelreNix.Soundfield
             }
         }
 
+        // Held for the program's life, so the pointer given to the plugin stays valid.
+        static readonly SourceCallback sourceCallback = UnitySourceCallback;
+
         internal static void RegisterSourceCallback()
         {
-            // Only the function pointer is passed on; the delegate object itself is not stored in
-            // this class.
-            IntPtr sourceDelegate = AllocDelegateAndGetFunctionPointer(new SourceCallback(UnitySourceCallback));
+            IntPtr sourceDelegate = AllocDelegateAndGetFunctionPointer(sourceCallback);
             Importer.RegisterSourceCallback(sourceDelegate);
         }
 

@@ -93,6 +93,51 @@ namespace MelreNix.Soundfield
     };
 
     /// <summary>
+    /// The spatializer parameters that MLPointSource sets, each at its SpatializerParameters index.
+    /// _ObstructionsEnabled has no parameter of its own: it only keys the enableObstructions updater.
+    /// </summary>
+    internal enum Spatializer_Source_Index
+    {
+        _NativeSourceID = SpatializerParameters.S_ID,
+        _Billboarding = SpatializerParameters.S_BILLBOARDING,
+        _SendToMixerGroup = SpatializerParameters.S_SEND_TO_MIXER_GROUP,
+        _Override3DProperties = SpatializerParameters.S_OVERRIDE_3D_PROPERTIES,
+        _DistanceMin = SpatializerParameters.S_ATTENUATIONMIN,
+        _DistanceMax = SpatializerParameters.S_ATTENUATIONMAX,
+        _RolloffFactor = SpatializerParameters.S_ROLLOFFFACTOR,
+        _Radiation_Omnidirectional = SpatializerParameters.S_OMNIDIRECTIONAL,
+        _Radiation_InnerConeAngle = SpatializerParameters.S_INNERANGLE,
+        _Radiation_OuterConeAngle = SpatializerParameters.S_OUTERANGLE,
+        _Radiation_OuterConeGainMain = SpatializerParameters.S_OUTERGAIN_MAIN,
+        _Radiation_OuterConeGainLF = SpatializerParameters.S_OUTERGAIN_LF,
+        _Radiation_OuterConeGainMF = SpatializerParameters.S_OUTERGAIN_MF,
+        _Radiation_OuterConeGainHF = SpatializerParameters.S_OUTERGAIN_HF,
+        _Gain = SpatializerParameters.S_GAIN,
+        _ObstructionMain = SpatializerParameters.S_OBSTRUCTION_OVERIDE_MAIN,
+        _ObstructionLF = SpatializerParameters.S_OBSTRUCTION_OVERIDE_LF,
+        _ObstructionMF = SpatializerParameters.S_OBSTRUCTION_OVERIDE_MF,
+        _ObstructionHF = SpatializerParameters.S_OBSTRUCTION_OVERIDE_HF,
+        _DirectMain = SpatializerParameters.S_DIRECT_LEVEL_MAIN,
+        _DirectLF = SpatializerParameters.S_DIRECT_LEVEL_LF,
+        _DirectMF = SpatializerParameters.S_DIRECT_LEVEL_MF,
+        _DirectHF = SpatializerParameters.S_DIRECT_LEVEL_HF,
+        _IndirectMain = SpatializerParameters.S_INDIRECT_LEVEL_MAIN,
+        _IndirectLF = SpatializerParameters.S_INDIRECT_LEVEL_LF,
+        _IndirectMF = SpatializerParameters.S_INDIRECT_LEVEL_MF,
+        _IndirectHF = SpatializerParameters.S_INDIRECT_LEVEL_HF,
+        _DispersionSendMain = SpatializerParameters.S_DISPERSION_SEND_LEVEL_MAIN,
+        _DispersionSendLF = SpatializerParameters.S_DISPERSION_SEND_LEVEL_LF,
+        _DispersionSendMF = SpatializerParameters.S_DISPERSION_SEND_LEVEL_MF,
+        _DispersionSendHF = SpatializerParameters.S_DISPERSION_SEND_LEVEL_HF,
+        _ReverbSendMain = SpatializerParameters.S_REVERB_SEND_LEVEL_MAIN,
+        _ReverbSendLF = SpatializerParameters.S_REVERB_SEND_LEVEL_LF,
+        _ReverbSendMF = SpatializerParameters.S_REVERB_SEND_LEVEL_MF,
+        _ReverbSendHF = SpatializerParameters.S_REVERB_SEND_LEVEL_HF,
+        _Paused = SpatializerParameters.S_IS_APPLICATION_PAUSED,
+        _ObstructionsEnabled = SpatializerParameters.P_NUM
+    };
+
+    /// <summary>
     /// Attribute types that can be applied to float style properties.  Allows the
     /// editor scripting or additional logic in the user code determine how to display
     /// and adjust levels exposed to the user.  For example some types can be treated as

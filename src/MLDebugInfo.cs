@@ -28,6 +28,9 @@ namespace MelreNix.Soundfield
         /// </summary>
         IntPtr logCallback = IntPtr.Zero;     // used to store a reference to the logging function so we can unregister it
 
+        // Held for the program's life, so the pointer given to the plugin stays valid.
+        static readonly Importer.LogCallback logDelegate = Importer.UnityLogCallback;
+
         // Singleton Accessors
         private static MLDebugInfo instance;
         private static bool isInitialized = false;
@@ -57,7 +60,7 @@ namespace MelreNix.Soundfield
         {
             if (enableNativeLogs && (logCallback == IntPtr.Zero))
             {
-                logCallback = Importer.AllocDelegateAndGetFunctionPointer(Importer.UnityLogCallback);
+                logCallback = Importer.AllocDelegateAndGetFunctionPointer(logDelegate);
                 Importer.RegisterLogCallback(logCallback);
                 // The log level is sent only at registration, so later loglevel changes are not
                 // passed to the plugin here.

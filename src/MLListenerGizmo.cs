@@ -30,8 +30,37 @@ namespace MelreNix.Soundfield
             return component;
         }
 
+        /// <summary>
+        /// Draws the raycasts of one source; past an obstruction's hit point the line is dimmed.
+        /// </summary>
         internal void DrawGizmo(ulong sourceID, Importer.MLAudioRaycastResult[] raycastResults)
         {
+            Clear();
+            index = 0;
+
+            foreach (var result in raycastResults)
+            {
+                if (result.source_id != sourceID)
+                {
+                    continue;
+                }
+
+                Importer.MLVectorToUnityVector(result.ray.eye_point, out Vector3 eyePoint);
+                Importer.MLVectorToUnityVector(result.ray.end_point, out Vector3 endPoint);
+                if (result.obstruction.factor > 0.0f)
+                {
+                    Importer.MLVectorToUnityVector(result.obstruction.hit_point, out Vector3 hitPoint);
+                    DrawLine(eyePoint, hitPoint, Color.green);
+
+                    float h, s, v;
+                    Color.RGBToHSV(Color.green, out h, out s, out v);
+                    DrawLine(hitPoint, endPoint, Color.HSVToRGB(h, s * obstructionSaturation, v * obstructionBrightness));
+                }
+                else
+                {
+                    DrawLine(eyePoint, endPoint, Color.green);
+                }
+            }
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using Importer = MelreNix.Soundfield.MLAudioSpatializer;
+using Importer = MelreNix.Soundfield.Importer;
 using Unity.Profiling;
 
 namespace MelreNix.Soundfield

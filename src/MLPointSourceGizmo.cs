@@ -1,3 +1,4 @@
+using MLResult = System.Int32;
 using UnityEngine;
 
 namespace MelreNix.Soundfield

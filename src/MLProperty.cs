@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Importer = MelreNix.Soundfield.MLAudioSpatializer;
+using Importer = MelreNix.Soundfield.Importer;
 using UnityEngine;
 
 namespace MelreNix.Soundfield
@@ -126,7 +126,7 @@ namespace MelreNix.Soundfield
             // Definitions are looked up by "path/propertyName". An empty or mismatched
             // _propertyName will fail the lookup and fall through to the warning.
             var isValid = (MLAudioResult)Importer.GetPropertyDefinition(path + "/" + _propertyName, out var prop_def);
-            if (isValid == MLAudioResult.Ok)
+            if (isValid == MLAudioResult.MLResult_Ok)
             {
                 // Native definitions are floats, so any value above 0 counts as true for the
                 // default and both bounds.
@@ -183,7 +183,7 @@ namespace MelreNix.Soundfield
         internal override void Reset(string path)
         {
             var isValid = (MLAudioResult)Importer.GetPropertyDefinition(path + "/" + _propertyName, out var prop_def);
-            if (isValid == MLAudioResult.Ok)
+            if (isValid == MLAudioResult.MLResult_Ok)
             {
                 _propertyDefinition.defaultValue = prop_def.defaultValue;
                 _propertyDefinition.min = prop_def.min;
@@ -227,7 +227,7 @@ namespace MelreNix.Soundfield
         internal override void Reset(string path)
         {
             var isValid = (MLAudioResult)Importer.GetPropertyDefinition(path + "/" + _propertyName, out var prop_def);
-            if (isValid == MLAudioResult.Ok)
+            if (isValid == MLAudioResult.MLResult_Ok)
             {
                 // Native float bounds are rounded to the nearest integer. For example, 2.6 becomes
                 // 3.

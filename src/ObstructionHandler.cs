@@ -8,7 +8,7 @@ namespace MelreNix.Soundfield
     /// </summary>
     class ObstructionHandler
     {
-        void CheckRay(Vector3 startPoint, Vector3 endPoint,
+        internal void CheckRay(Vector3 startPoint, Vector3 endPoint,
             ref Importer.MLAudioObstruction obstruction, Transform transform, Collider sourceCol)
         {
             RaycastHit hit;

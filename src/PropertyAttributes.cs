@@ -44,7 +44,7 @@ namespace MelreNix.Soundfield
         public float min;
         public float max;
 
-        public SliderAttribute(SliderAttributeType type, string tooltip = null, string postEditChangeProperty = null, string label = null)
+        public SliderAttribute(SliderAttributeType type = SliderAttributeType.Linear, string tooltip = null, string postEditChangeProperty = null, string label = null)
         {
             this.type = type;
             this.tooltip = tooltip;
@@ -145,7 +145,7 @@ namespace MelreNix.Soundfield
     {
         public string postEditChangeProperty;
 
-        public NotifyIfPropertyIsChanged(string postEditChangeProperty)
+        public NotifyIfPropertyIsChanged(string postEditChangeProperty = null)
         {
             this.postEditChangeProperty = postEditChangeProperty;
         }
