@@ -14,8 +14,10 @@ namespace MelreNix.Soundfield
 
         internal static void Update()
         {
-            // Forces a rescan, so renamed layers are picked up.
+            // Forces a rescan from layer 0, so renamed layers are picked up.
             layerNameIsChecked = false;
+            layerIndex = 0;
+            layerMask = 1 << layerIndex;
             CheckLayerName();
         }
 
