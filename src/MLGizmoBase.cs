@@ -102,6 +102,27 @@ namespace MelreNix.Soundfield
             }
         }
 
+        protected void DrawLineFromEar(Vector3 from, Vector3 earPosition, Vector3 hitPoint, Color color)
+        {
+            // A zero hit point means no obstruction on that ear, so a straight line is drawn.
+            // Otherwise the part past the hit point is drawn with reduced saturation and brightness.
+            if (hitPoint.sqrMagnitude > 0.0f)
+            {
+                // From the start, such as the geometry source, to the hit point.
+                DrawLine(from, hitPoint, color);
+
+                // from the hit point to the ear
+                float h, s, v;
+                Color.RGBToHSV(color, out h, out s, out v);
+                Color colorLess = Color.HSVToRGB(h, s * MLGizmoBase.obstructionSaturation, v * MLGizmoBase.obstructionBrightness);
+                DrawLine(hitPoint, earPosition, colorLess);
+            }
+            else
+            {
+                DrawLine(from, earPosition, color);
+            }
+        }
+
         protected void DrawCircle(Vector3 center, float radius, Vector3 normal, Color color)
         {
             normal = normal.normalized;

@@ -47,19 +47,8 @@ namespace MelreNix.Soundfield
 
                 Importer.MLVectorToUnityVector(result.ray.eye_point, out Vector3 eyePoint);
                 Importer.MLVectorToUnityVector(result.ray.end_point, out Vector3 endPoint);
-                if (result.obstruction.factor > 0.0f)
-                {
-                    Importer.MLVectorToUnityVector(result.obstruction.hit_point, out Vector3 hitPoint);
-                    DrawLine(eyePoint, hitPoint, Color.green);
-
-                    float h, s, v;
-                    Color.RGBToHSV(Color.green, out h, out s, out v);
-                    DrawLine(hitPoint, endPoint, Color.HSVToRGB(h, s * obstructionSaturation, v * obstructionBrightness));
-                }
-                else
-                {
-                    DrawLine(eyePoint, endPoint, Color.green);
-                }
+                Importer.MLVectorToUnityVector(result.obstruction.hit_point, out Vector3 hitPoint);
+                DrawLineFromEar(eyePoint, endPoint, hitPoint, Color.green);
             }
         }
     }

@@ -153,29 +153,8 @@ namespace MelreNix.Soundfield
             Importer.MLVectorToUnityVector(right_ear, out right_ear_tmp);
             Vector3 head_right_ear = MLListener.Instance.transform.TransformPoint(right_ear_tmp);
 
-            DrawLineFromEar(head_left_ear, left_hit_point, Color.cyan);
-            DrawLineFromEar(head_right_ear, right_hit_point, Color.red);
-          }
-        }
-
-        private void DrawLineFromEar(Vector3 earPosition, Vector3 hitPoint, Color color)
-        {
-          // A zero hit point means no obstruction on that ear, so a straight line is drawn.
-          // Otherwise the part past the hit point is drawn with reduced saturation and brightness.
-          if (hitPoint.sqrMagnitude > 0.0f)
-          {
-            // From the geometry source to the hit point.
-            DrawLine(this.transform.position, hitPoint, color);
-
-            // from the hit point to the ear
-            float h, s, v;
-            Color.RGBToHSV(color, out h, out s, out v) ;
-            Color colorLess = Color.HSVToRGB(h, s * MLGizmoBase.obstructionSaturation, v * MLGizmoBase.obstructionBrightness);
-            DrawLine(hitPoint, earPosition, colorLess);
-          }
-          else
-          {
-            DrawLine(this.transform.position, earPosition, color);
+            DrawLineFromEar(this.transform.position, head_left_ear, left_hit_point, Color.cyan);
+            DrawLineFromEar(this.transform.position, head_right_ear, right_hit_point, Color.red);
           }
         }
 

@@ -37,13 +37,14 @@ namespace MelreNix.Soundfield.Tests
         }
 
         [Fact]
-        public void NativeLogsAreForwardedWhileEnabledAndDetachedOnDisable()
+        public void NativeAndListenerLogsAreForwardedWhileEnabledAndDetachedOnDisable()
         {
             var gameObject = new GameObject("Debug");
             gameObject.SetActive(false);
             var info = gameObject.AddComponent<MLDebugInfo>();
             info.enableNativeLogs = true;
-            info.loglevel = LogLevel.INFO;
+            info.loglevel = LogLevel.DEBUG;
+            info.enableMLListenerDebug = true;
             gameObject.SetActive(true);
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -51,6 +52,8 @@ namespace MelreNix.Soundfield.Tests
             Camera();
             PointSource(Vector3.forward);
             Assert.Equal(1, Logged("[MSA - Info] Spatializer started"));
+            Frames(1);
+            Assert.Equal(1, Logged("[MSA - Debug] MLListener sent the head pose (0.00, 0.00, 0.00) and served"));
 
             info.enabled = false;
             AudioSettings.Reset(new AudioConfiguration { dspBufferSize = 512 });
