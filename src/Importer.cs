@@ -119,13 +119,12 @@ namespace MelreNix.Soundfield
                 return false;
             }
 
-            /// <summary>
-            /// Equality covers pre_delay and the four gain bands only; structs that differ only in
-            /// the decay fields compare equal.
-            /// </summary>
             public bool Equals(ReverbProperties other)
             {
                 return pre_delay == other.pre_delay &&
+                       decay_time == other.decay_time &&
+                       decay_time_lf_ratio == other.decay_time_lf_ratio &&
+                       decay_time_hf_ratio == other.decay_time_hf_ratio &&
                        gain.main == other.gain.main &&
                        gain.lf == other.gain.lf &&
                        gain.mf == other.gain.mf &&

@@ -114,6 +114,7 @@ namespace MelreNix.Soundfield
             GL.MultMatrix(transform.localToWorldMatrix);
             GL.Begin(GL.LINES);
 
+            GL.Color(color);
             normal = normal.normalized;
             // The up normal would project up to zero, so forward is used as the reference instead.
             Vector3 n = normal == Vector3.up ? Vector3.ProjectOnPlane(Vector3.forward, normal).normalized : Vector3.ProjectOnPlane(Vector3.up, normal);
@@ -218,6 +219,11 @@ namespace MelreNix.Soundfield
             if (obstructionAlpha == 0)
             {
                 var radius = Vector3.Cross(direction, Vector3.up);
+                // An up or down direction has no cross product with up, so forward is used instead.
+                if (radius == Vector3.zero)
+                {
+                    radius = Vector3.Cross(direction, Vector3.forward);
+                }
                 // 36 rays at 10° apart cover the full circle.
                 for (i = 0; i < N_RAYS; i++)
                 {

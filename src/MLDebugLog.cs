@@ -42,8 +42,8 @@ namespace MelreNix.Soundfield
         // This function print debug output for any system
         public static void LogVerbose(string msg)
         {
-            // With no MLDebugInfo in the scene, every level is logged.
-            if (MLDebugInfo.Instance == null || MLDebugInfo.Instance.loglevel >= LogLevel.VERBOSE)
+            // With no MLDebugInfo in the scene, only warnings and errors are logged.
+            if (MLDebugInfo.Instance != null && MLDebugInfo.Instance.loglevel >= LogLevel.VERBOSE)
             {
                 UnityEngine.Debug.Log("[MSA - Verbose] " + msg);
             }
@@ -51,7 +51,7 @@ namespace MelreNix.Soundfield
 
         public static void LogDebug(string msg)
         {
-            if (MLDebugInfo.Instance == null || MLDebugInfo.Instance.loglevel >= LogLevel.DEBUG)
+            if (MLDebugInfo.Instance != null && MLDebugInfo.Instance.loglevel >= LogLevel.DEBUG)
             {
                 UnityEngine.Debug.Log("[MSA - Debug] " + msg);
             }
@@ -59,7 +59,7 @@ namespace MelreNix.Soundfield
 
         public static void LogInfo(string msg)
         {
-            if (MLDebugInfo.Instance == null || MLDebugInfo.Instance.loglevel >= LogLevel.INFO)
+            if (MLDebugInfo.Instance != null && MLDebugInfo.Instance.loglevel >= LogLevel.INFO)
             {
                 UnityEngine.Debug.Log("[MSA - Info] " + msg);
             }

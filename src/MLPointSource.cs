@@ -319,8 +319,7 @@ namespace MelreNix.Soundfield
                 {
                     // override it to be 1.0 if we dont care
                     SetSpatializerParameter((int)Spatializer_Source_Index._ObstructionMain, 1.0f);
-                    // A value of 1.0 in every band is the neutral setting, and
-                    // CheckObstructionsAreEnabled also treats all-1.0 as "no obstruction".
+                    // A value of 1.0 in every band is the neutral setting.
                     SetSpatializerParameter((int)Spatializer_Source_Index._ObstructionLF, 1.0f);
                     SetSpatializerParameter((int)Spatializer_Source_Index._ObstructionMF, 1.0f);
                     SetSpatializerParameter((int)Spatializer_Source_Index._ObstructionHF, 1.0f);
@@ -719,9 +718,8 @@ namespace MelreNix.Soundfield
 
         internal bool CheckObstructionsAreEnabled()
         {
-            // All four bands equal to 1.0 counts as "no obstruction requested". A virtual source
-            // skips obstruction work entirely.
-            return (audioSource.isVirtual == false) && (obstructionOverride.main.Value != 1.0f || obstructionOverride.lf.Value != 1.0f || obstructionOverride.mf.Value != 1.0f || obstructionOverride.hf.Value != 1.0f);
+            // Follows enableObstructions. A virtual source skips obstruction work entirely.
+            return (audioSource.isVirtual == false) && enableObstructions.Value;
         }
     }
 }

@@ -21,6 +21,7 @@ namespace MelreNix.Soundfield
         private float prevOuterAngle = 0f;
         private float prevGizmoScale = 0f;
         private float prevGizmoAlpha = 0f;
+        private bool prevBillboarding = false;
 
         /// <summary>
         /// Reuses an existing child gizmo so repeated calls never stack duplicates. A new one is
@@ -67,7 +68,8 @@ namespace MelreNix.Soundfield
              source.radiationProperties.innerAngle.Value    == prevInnerAngle &&
              source.radiationProperties.outerAngle.Value    == prevOuterAngle &&
              source.sourceRadiationGizmoScale               == prevGizmoScale &&
-             source.sourceRadiationGizmoAlpha               == prevGizmoAlpha)
+             source.sourceRadiationGizmoAlpha               == prevGizmoAlpha &&
+             source.isBillboarding                          == prevBillboarding)
           {
             return;
           }
@@ -86,6 +88,7 @@ namespace MelreNix.Soundfield
             prevOuterAngle          = source.radiationProperties.outerAngle.Value;
             prevGizmoScale          = source.sourceRadiationGizmoScale;
             prevGizmoAlpha          = source.sourceRadiationGizmoAlpha;
+            prevBillboarding        = source.isBillboarding;
           }
 
           // Drawing restarts from the first slot on every rebuild.
@@ -216,6 +219,11 @@ namespace MelreNix.Soundfield
           {
             // this is a disc
             Vector3 radius = Vector3.Cross(direction, Vector3.up);
+            // An up or down direction has no cross product with up, so forward is used instead.
+            if (radius == Vector3.zero)
+            {
+              radius = Vector3.Cross(direction, Vector3.forward);
+            }
             for (; i < N_RAYS; ++i)
             {
               DrawRay(position,

@@ -62,7 +62,7 @@ namespace MelreNix.Soundfield.Tests
         }
 
         [Fact]
-        public void LogLevelFiltersWithDebugInfoAndEverythingPassesWithout()
+        public void LogLevelFiltersWithDebugInfoAndOnlyWarningsAndErrorsPassWithout()
         {
             var info = new GameObject("Debug").AddComponent<MLDebugInfo>();
             MLDebugLog.LogWarning("hidden");
@@ -71,12 +71,12 @@ namespace MelreNix.Soundfield.Tests
             MLDebugLog.LogInfo("hidden");
             MLDebugLog.LogWarning("warned");
             Assert.Equal(0, Logged("hidden"));
-            Assert.Equal(1, Logged("[MSA - Error] shown in function: LogLevelFiltersWithDebugInfoAndEverythingPassesWithout"));
+            Assert.Equal(1, Logged("[MSA - Error] shown in function: LogLevelFiltersWithDebugInfoAndOnlyWarningsAndErrorsPassWithout"));
             Assert.Equal(1, Logged("[MSA - Warning] warned"));
 
             Object.DestroyImmediate(info.gameObject);
             MLDebugLog.LogVerbose("verbose");
-            Assert.Equal(1, Logged("[MSA - Verbose] verbose"));
+            Assert.Equal(0, Logged("verbose"));
             Assert.NotEqual(0, Logged("MLDebugInfo is not present in the scene"));
         }
 

@@ -75,6 +75,12 @@ namespace MelreNix.Soundfield.Tests
         }
 
         [Fact]
+        public void ReverbPropertiesDifferingInDecayCompareUnequal()
+        {
+            Assert.True(new Importer.ReverbProperties() != new Importer.ReverbProperties { decay_time_hf_ratio = 0.5f });
+        }
+
+        [Fact]
         public void PathWalksUpToTheRoot()
         {
             var root = new GameObject("Root");

@@ -80,6 +80,7 @@ namespace MelreNix.Soundfield.Tests
         [Fact]
         public void StartupRunsOnlyWhenDownWhileRestartAlwaysInitsAndRefusalsAreLogged()
         {
+            new GameObject("Debug").AddComponent<MLDebugInfo>().loglevel = LogLevel.INFO;
             Importer.Restart(false, 256, false);
             Importer.Startup(false, false);
             Assert.Equal(256, Importer.bufferLength);
@@ -126,7 +127,7 @@ namespace MelreNix.Soundfield.Tests
             var source = PointSource(new Vector3(0f, 0f, 5f), s =>
             {
                 s.sourceRadiationGizmoEnabled = true;
-                s.obstructionOverride.main.Value = 0.5f;
+                s.enableObstructions.Value = true;
                 s.radiationProperties.innerAngle.Value = 60f;
                 s.radiationProperties.outerAngle.Value = 120f;
             });

@@ -111,11 +111,13 @@ namespace MelreNix.Soundfield.Tests
             Frames(1);
             Assert.Equal(1f, Spatializer(source, SpatializerParameters.S_OBSTRUCTION_OVERIDE_MAIN));
             Assert.Equal(1f, Spatializer(source, SpatializerParameters.S_OBSTRUCTION_OVERIDE_HF));
+            Assert.Equal(0f, source.left_ear_obstruction.factor);
 
             source.enableObstructions.Value = true;
             Frames(1);
             Assert.Equal(0.5f, Spatializer(source, SpatializerParameters.S_OBSTRUCTION_OVERIDE_MAIN));
             Assert.Equal(0.25f, Spatializer(source, SpatializerParameters.S_OBSTRUCTION_OVERIDE_HF));
+            Assert.Equal(1f, source.left_ear_obstruction.factor);
         }
 
         [Fact]
@@ -125,7 +127,7 @@ namespace MelreNix.Soundfield.Tests
             var wall = Wall(new Vector3(0f, 0f, 2.5f));
             var source = PointSource(new Vector3(0f, 0f, 5f), s =>
             {
-                s.obstructionOverride.main.Value = 0.5f;
+                s.enableObstructions.Value = true;
                 s.gameObject.AddComponent<BoxCollider>();
                 s.gameObject.layer = ObstructionLayer;
             });
