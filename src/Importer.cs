@@ -477,7 +477,7 @@ namespace MelreNix.Soundfield
                         kDefaultNumOfChannels,
                         false // Always false for editor
                     );
-                    if (result == (MLAudioResult) 0)
+                    if (result == MLAudioResult.MLResult_Ok)
                     {
                         MLDebugLog.LogInfo("Plugin Hub initialization successful!! Running on EDITOR (App-hosted)");
                     }
@@ -496,7 +496,7 @@ namespace MelreNix.Soundfield
                         kDefaultNumOfChannels,
                         enableOffload
                     );
-                    if (result == (MLAudioResult) 0)
+                    if (result == MLAudioResult.MLResult_Ok)
                     {
                         MLDebugLog.LogInfo("Plugin Hub initialization successful!! Processor Offload " +
                                            enableOffload.ToString());
@@ -518,7 +518,7 @@ namespace MelreNix.Soundfield
             {
                 var result = (MLAudioResult) Importer.Destroy();
 
-                if (result == (MLAudioResult)0)
+                if (result == MLAudioResult.MLResult_Ok)
                 {
                     MLDebugLog.LogInfo("Plugin Hub shutdown was successful!!");
                 }
@@ -543,7 +543,7 @@ namespace MelreNix.Soundfield
                     kDefaultNumOfChannels,
                     false // Always false for editor
                 );
-                if (result == (MLAudioResult) 0)
+                if (result == MLAudioResult.MLResult_Ok)
                 {
                     MLDebugLog.LogInfo("Plugin Hub initialization successful!! Running on EDITOR (App-hosted)");
                 }
@@ -560,7 +560,7 @@ namespace MelreNix.Soundfield
                     kDefaultNumOfChannels,
                     enableOffload
                 );
-                if (result == (MLAudioResult) 0)
+                if (result == MLAudioResult.MLResult_Ok)
                 {
                     MLDebugLog.LogInfo("Plugin Hub initialization successful!! Processor Offload " +
                                        enableOffload.ToString());
@@ -610,8 +610,7 @@ namespace MelreNix.Soundfield
         /// </summary>
         public static IntPtr AllocDelegateAndGetFunctionPointer(System.Delegate _Delegate)
         {
-            IntPtr functionPointer = Marshal.GetFunctionPointerForDelegate(_Delegate);
-            return functionPointer;
+            return Marshal.GetFunctionPointerForDelegate(_Delegate);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace MelreNix.Soundfield
             // Also, note that the stderr logging callback is registered in MLDebugInfo, which
             // redirects the stderr logs in native code, and calls LogFromMSANative() - the log
             // call that has all the output formatting.
-            if ((int)audioResult <= 0)
+            if (result <= 0)
             {
                 return;
             }
