@@ -11,7 +11,7 @@ namespace MelreNix.Soundfield
         const int N_CIRCLES = 10;
         const int N_CIRCLE_STEPS = 20;
         const int N_RAYS = 36;
-        const float CONE_EPISLON = 0.001f;
+        const float CONE_EPSILON = 0.001f;
 
         static Material lineMaterial = null;
 
@@ -181,7 +181,7 @@ namespace MelreNix.Soundfield
             }
 
             // Cones of nearly zero width draw nothing.
-            if (Mathf.Abs(angle) < CONE_EPISLON)
+            if (Mathf.Abs(angle) < CONE_EPSILON)
             {
                 return;
             }

@@ -15,7 +15,7 @@ namespace MelreNix.Soundfield
         private const int N_CIRCLES      = 10;
         private const int N_CIRCLE_STEPS = 20;
         private const int N_RAYS         = 18;
-        private const float CONE_EPISLON = 0.001f;
+        private const float CONE_EPSILON = 0.001f;
 
         private float prevInnerAngle = 0f;
         private float prevOuterAngle = 0f;
@@ -173,7 +173,7 @@ namespace MelreNix.Soundfield
             angle = 90 - (angle - 90);
           }
 
-          if (Mathf.Abs(angle) < CONE_EPISLON) return;
+          if (Mathf.Abs(angle) < CONE_EPSILON) return;
 
           Vector3 dir1 = direction;
 
@@ -235,7 +235,7 @@ namespace MelreNix.Soundfield
             for (; i < N_RAYS; ++i)
             {
               DrawRay(position,
-                Vector3.Slerp(dir1, Quaternion.AngleAxis(i * starSpacing, dir1) * dirB, angle / 90.0f).normalized * t, color);
+                Vector3.Slerp(dir1, Quaternion.AngleAxis(i * starSpacing, dir1) * dirB, angle / clipAngle).normalized * t, color);
             }
           }
 
@@ -247,7 +247,7 @@ namespace MelreNix.Soundfield
             // step, so rings follow the cone wall.
             float circleRadius = ((dir1 * (i + 1) * circleSeparation) - (coneEdge.normalized * (t * (i + 1) * circleSeparation))).magnitude;
 
-            Quaternion step = Quaternion.AngleAxis(360f / (float)N_CIRCLE_STEPS, direction);
+            Quaternion step = Quaternion.AngleAxis(360f / N_CIRCLE_STEPS, direction);
             Vector3 buildStep = dirB * circleRadius;
             Vector3 lineStart = center + buildStep;
             for (int j = 0; j < N_CIRCLE_STEPS; ++j)
