@@ -98,11 +98,11 @@ namespace MelreNix.Soundfield
             propertiesManager.Update();
         }
 
-        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoicePresence = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoicePresence");
-        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoiceLevelDbfs = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoiceLevelDbfs");
-        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoicePitch = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoicePitch");
-        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_AmbientSoundLevelDbfsfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_AmbientSoundLevelDbfs");
-        static readonly Unity.Profiling.ProfilerMarker GetSpectralAnalysisMFCCfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetSpectralAnalysisMFCC");
+        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoicePresencePerfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoicePresence");
+        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoiceLevelDbfsPerfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoiceLevelDbfs");
+        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_UserVoicePitchPerfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_UserVoicePitch");
+        static readonly Unity.Profiling.ProfilerMarker GetTraitAnalysis_AmbientSoundLevelDbfsPerfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetTraitAnalysis_AmbientSoundLevelDbfs");
+        static readonly Unity.Profiling.ProfilerMarker GetSpectralAnalysisMFCCPerfMarker = new Unity.Profiling.ProfilerMarker("MLAcousticAnalysis.GetSpectralAnalysisMFCC");
 
         /// <summary>
         /// Polling happens in FixedUpdate, so values refresh at the fixed timestep rather than per
